@@ -49,6 +49,7 @@ namespace WaadMaker {
 
         private void LoadTMD(string FileName)
         {
+            DoClose = false;
             txtTMD.Text = FileName;
             TmdDir = Path.GetDirectoryName(FileName);
             TmdFile = Path.GetFileName(FileName);
@@ -66,8 +67,8 @@ namespace WaadMaker {
         private void ProcessTMD()
         {
             TmdFiles = new List<KeyValuePair<string, string>>();
-            String exe = Path.GetDirectoryName(Application.ExecutablePath) + @"\tmd-dump.exe";
-            string args = "\"" + TmdDir + @"\" + TmdFile + "\"";
+            String exe = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "tmd-dump.exe");
+            string args = "\"" + Path.Combine(TmdDir, TmdFile) + "\"";
             string ret = ExecAndFetch(TmdDir, exe, args);
             String re = @"cid (\w{8})\s*index (\w{4})\s*type (\w{4})\s*size (\w{8})\s*sha1 (\w{40})";
             Match match = Regex.Match(ret, re, RegexOptions.Multiline);
@@ -88,7 +89,7 @@ namespace WaadMaker {
         private void FindSameDirApps()
         {
             SameDirApps = new List<KeyValuePair<string, string>>();
-            String exe = Path.GetDirectoryName(Application.ExecutablePath) + @"\sha1.exe";
+            String exe = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "sha1.exe");
             String args = "*.app";
             string ret = ExecAndFetch(TmdDir, exe, args);
             String re = @"(\w{40})\s*(\w+\.app)";
@@ -144,7 +145,7 @@ namespace WaadMaker {
         private void FindSharedApps()
         {
             SharedApps = new List<KeyValuePair<string, string>>();
-            SharedDir = Path.Combine(TmdDir, @"..\..\..\..\SHARED1");
+            SharedDir = Path.Combine(TmdDir, "..", "..", "..", "..", "SHARED1");
             if (!Directory.Exists(SharedDir))
             {
                 MessageBox.Show("Can't find the SHARED1 directory!\nProbably a bad NAND FS dump...\n" + SharedDir + " doesn't exist!");
@@ -152,7 +153,7 @@ namespace WaadMaker {
             }
             else
             {
-                String exe = Path.GetDirectoryName(Application.ExecutablePath) + @"\sha1.exe";
+                String exe = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "sha1.exe");
                 String args = "*.app";
                 string ret = ExecAndFetch(SharedDir, exe, args);
                 String re = @"(\w{40})\s*(\w+\.app)";
@@ -191,8 +192,7 @@ namespace WaadMaker {
                         }
                     }
 
-                    if (dispYet.Count > 0)
-                        lbSharedApps.DataSource = dispYet;
+                    lbSharedApps.DataSource = dispYet;
 
                     foreach (KeyValuePair<string, string> item in used)
                         TmdFiles.Remove(item);
@@ -201,7 +201,7 @@ namespace WaadMaker {
         }
 
         private void FindOtherFiles() {
-            Match match = Regex.Match(TmdDir, @"\\TITLE\\(\w{8})\\(\w{8})\\CONTENT", RegexOptions.IgnoreCase);
+            Match match = Regex.Match(TmdDir, @"[\\/]TITLE[\\/](\w{8})[\\/](\w{8})[\\/]CONTENT", RegexOptions.IgnoreCase);
             if (match.Success) {
                 TitleFolder = match.Groups[1].Value;
                 TitleKey = match.Groups[2].Value;
@@ -214,9 +214,9 @@ namespace WaadMaker {
                 return;
             }
 
-            FSRootDir = Path.Combine(TmdDir, @"..\..\..\..\");
-            string TicketFile = FSRootDir +
-                 @"TICKET\" + TitleFolder + @"\" + TitleKey + ".TIK";
+            FSRootDir = Path.Combine(TmdDir, "..", "..", "..", "..");
+            string TicketFile = Path.Combine(FSRootDir,
+                 "TICKET", TitleFolder, TitleKey + ".TIK");
 
             if (!File.Exists(TicketFile))
             {
@@ -226,7 +226,7 @@ namespace WaadMaker {
                 return;
             }
 
-            string CertFile = FSRootDir + @"SYS\CERT.SYS";
+            string CertFile = Path.Combine(FSRootDir, "SYS", "CERT.SYS");
             if (!File.Exists(CertFile))
             {
                 MessageBox.Show("The CERT.SYS file doesn't exist!\n" +
@@ -285,10 +285,10 @@ namespace WaadMaker {
         {
             if (folderDialog.ShowDialog() == DialogResult.OK)
             {
-                string OutDir = folderDialog.SelectedPath + @"\";
+                string OutDir = folderDialog.SelectedPath + Path.DirectorySeparatorChar;
 
                 // Copy tools
-                string ToolDir = Path.GetDirectoryName(Application.ExecutablePath) + @"\ToOutDir\";
+                string ToolDir = Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "ToOutDir");
                 string[] tools = Directory.GetFiles(ToolDir);
                 for (int i = 0; i < tools.Length; ++i)
                 {
@@ -298,10 +298,10 @@ namespace WaadMaker {
 
                 // Copy files
                 foreach (KeyValuePair<string, string> item in lbApps.Items)
-                    File.Copy(TmdDir + @"\" + item.Key, OutDir + @"0000" + item.Value + ".APP", true);
+                    File.Copy(Path.Combine(TmdDir, item.Key), OutDir + @"0000" + item.Value + ".APP", true);
                 foreach (KeyValuePair<string, string> item in lbSharedApps.Items)
-                    File.Copy(SharedDir + @"\" + item.Key, OutDir + @"0000" + item.Value + ".APP", true);
-                File.Copy(TmdDir + @"\" + TmdFile, OutDir + @"TITLE.TMD", true);
+                    File.Copy(Path.Combine(SharedDir, item.Key), OutDir + @"0000" + item.Value + ".APP", true);
+                File.Copy(Path.Combine(TmdDir, TmdFile), OutDir + @"TITLE.TMD", true);
                 foreach (KeyValuePair<string, string> item in lbOther.Items)
                     File.Copy(item.Value, OutDir + item.Key, true);
 
