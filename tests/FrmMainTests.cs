@@ -88,7 +88,6 @@ namespace WaadMaker.Tests {
             finally {
                 File.Delete(commonKey);
             }
-            string content = Path.Combine(Root, "TITLE", "00010001", "48414141", "CONTENT");
             Assert.Equal("own 0", File.ReadAllText(Path.Combine(outDir, "00000000.APP")));
             Assert.Equal("own 1", File.ReadAllText(Path.Combine(outDir, "00000001.APP")));
             Assert.Equal(Shared, File.ReadAllBytes(Path.Combine(outDir, "00000002.APP")));

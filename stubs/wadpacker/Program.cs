@@ -27,20 +27,15 @@ static class WadPacker {
             Array.Resize(ref content, (content.Length + 15) / 16 * 16);
             iv = new byte[16];
             Array.Copy(tmd, pos + 4, iv, 0, 2);
-            data.SetLength((data.Length + 63) / 64 * 64);
-            data.Position = data.Length;
-            data.Write(Crypt(titleKey, iv, content, 0, content.Length, true), 0, content.Length);
+            Append(data, Crypt(titleKey, iv, content, 0, content.Length, true));
             Console.WriteLine("Packed " + file + " (" + content.Length + " bytes)");
         }
 
         MemoryStream wad = new MemoryStream();
         foreach (uint field in new uint[] { 0x20, 0x49730000, (uint)cert.Length, 0, (uint)ticket.Length, (uint)tmd.Length, (uint)data.Length, 0 })
             wad.Write(new[] { (byte)(field >> 24), (byte)(field >> 16), (byte)(field >> 8), (byte)field }, 0, 4);
-        foreach (byte[] part in new[] { cert, ticket, tmd, data.ToArray() }) {
-            wad.SetLength((wad.Length + 63) / 64 * 64);
-            wad.Position = wad.Length;
-            wad.Write(part, 0, part.Length);
-        }
+        foreach (byte[] part in new[] { cert, ticket, tmd, data.ToArray() })
+            Append(wad, part);
         File.WriteAllBytes("title.wad", wad.ToArray());
         Console.WriteLine("Created title.wad (" + wad.Length + " bytes)");
         return 0;
@@ -49,6 +44,13 @@ static class WadPacker {
     static int Fail(string name) {
         Console.Error.WriteLine("wadpacker: " + name + " is missing, no title.wad made");
         return 1;
+    }
+
+    // Writes part at the next 64-byte boundary of stream, zero-filling up to it
+    static void Append(MemoryStream stream, byte[] part) {
+        stream.SetLength((stream.Length + 63) / 64 * 64);
+        stream.Position = stream.Length;
+        stream.Write(part, 0, part.Length);
     }
 
     // AES-128-CBC without padding
