@@ -261,13 +261,13 @@ namespace WaadMaker {
             StreamReader mySRErr = proc.StandardError;
 
             System.Threading.Tasks.Task<string> errRead = mySRErr.ReadToEndAsync();
-            string str = mySR.ReadToEnd().Trim();
-            string str2 = errRead.Result.Trim();
+            string output = mySR.ReadToEnd().Trim();
+            string errors = errRead.Result.Trim();
             proc.WaitForExit();
             mySR.Close();
             mySRErr.Close();
             proc.Close();
-            return str + str2;
+            return output + errors;
         }
 
         public static void ShellExec(string workingdir, string cmdline, string args)
