@@ -96,9 +96,9 @@ namespace WaadMaker {
             Match match = Regex.Match(ret, re, RegexOptions.Multiline | RegexOptions.IgnoreCase);
             while (match.Success)
             {
-                string key = match.Groups[1].Value;
-                string value = match.Groups[2].Value;
-                KeyValuePair<string, string> item = new KeyValuePair<string, string>(value, key);
+                string sha1 = match.Groups[1].Value;
+                string file = match.Groups[2].Value;
+                KeyValuePair<string, string> item = new KeyValuePair<string, string>(file, sha1);
                 SameDirApps.Add(item);
                 match = match.NextMatch();
             }
@@ -160,9 +160,9 @@ namespace WaadMaker {
                 Match match = Regex.Match(ret, re, RegexOptions.Multiline | RegexOptions.IgnoreCase);
                 while (match.Success)
                 {
-                    string key = match.Groups[1].Value;
-                    string value = match.Groups[2].Value;
-                    KeyValuePair<string, string> item = new KeyValuePair<string, string>(value, key);
+                    string sha1 = match.Groups[1].Value;
+                    string file = match.Groups[2].Value;
+                    KeyValuePair<string, string> item = new KeyValuePair<string, string>(file, sha1);
                     SharedApps.Add(item);
                     match = match.NextMatch();
                 }
