@@ -115,10 +115,10 @@ namespace WaadMaker {
 
                 foreach (KeyValuePair<string, string> TmdFile in TmdFiles)
                 {
-                    foreach (KeyValuePair<string, string> Dir in SameDirApps)
+                    foreach (KeyValuePair<string, string> App in SameDirApps)
                     {
-                        if (TmdFile.Value.ToLower().Trim() == Dir.Value.ToLower().Trim()) {
-                            KeyValuePair<string, string> item = new KeyValuePair<string, string>(Dir.Key, TmdFile.Key);
+                        if (TmdFile.Value.ToLower().Trim() == App.Value.ToLower().Trim()) {
+                            KeyValuePair<string, string> item = new KeyValuePair<string, string>(App.Key, TmdFile.Key);
                             dispYet.Add(item);
                             used.Add(TmdFile);
                             break;
@@ -180,11 +180,11 @@ namespace WaadMaker {
 
                     foreach (KeyValuePair<string, string> TmdFile in TmdFiles)
                     {
-                        foreach (KeyValuePair<string, string> Dir in SharedApps)
+                        foreach (KeyValuePair<string, string> App in SharedApps)
                         {
-                            if (TmdFile.Value.ToLower().Trim() == Dir.Value.ToLower().Trim())
+                            if (TmdFile.Value.ToLower().Trim() == App.Value.ToLower().Trim())
                             {
-                                KeyValuePair<string, string> item = new KeyValuePair<string, string>(Dir.Key, TmdFile.Key);
+                                KeyValuePair<string, string> item = new KeyValuePair<string, string>(App.Key, TmdFile.Key);
                                 dispYet.Add(item);
                                 used.Add(TmdFile);
                                 break;
