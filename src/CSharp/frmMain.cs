@@ -111,7 +111,7 @@ namespace WaadMaker {
             else
             {
                 ArrayList used = new ArrayList();
-                ArrayList dispYet = new ArrayList();
+                ArrayList matched = new ArrayList();
 
                 foreach (KeyValuePair<string, string> TmdFile in TmdFiles)
                 {
@@ -119,15 +119,15 @@ namespace WaadMaker {
                     {
                         if (TmdFile.Value.ToLower().Trim() == App.Value.ToLower().Trim()) {
                             KeyValuePair<string, string> item = new KeyValuePair<string, string>(App.Key, TmdFile.Key);
-                            dispYet.Add(item);
+                            matched.Add(item);
                             used.Add(TmdFile);
                             break;
                         }
                     }
                 }
 
-                if (dispYet.Count > 0)
-                    lbApps.DataSource = dispYet;
+                if (matched.Count > 0)
+                    lbApps.DataSource = matched;
                 else
                 {
                     MessageBox.Show("No APP files with matching SHA1 were found in the TMD directory!" +
@@ -176,7 +176,7 @@ namespace WaadMaker {
                 else
                 {
                     ArrayList used = new ArrayList();
-                    ArrayList dispYet = new ArrayList();
+                    ArrayList matched = new ArrayList();
 
                     foreach (KeyValuePair<string, string> TmdFile in TmdFiles)
                     {
@@ -185,14 +185,14 @@ namespace WaadMaker {
                             if (TmdFile.Value.ToLower().Trim() == App.Value.ToLower().Trim())
                             {
                                 KeyValuePair<string, string> item = new KeyValuePair<string, string>(App.Key, TmdFile.Key);
-                                dispYet.Add(item);
+                                matched.Add(item);
                                 used.Add(TmdFile);
                                 break;
                             }
                         }
                     }
 
-                    lbSharedApps.DataSource = dispYet;
+                    lbSharedApps.DataSource = matched;
 
                     foreach (KeyValuePair<string, string> item in used)
                         TmdFiles.Remove(item);
